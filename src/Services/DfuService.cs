@@ -326,7 +326,7 @@ namespace OkraDfu.Services
                 throw new IOException("option byte address not supported");
 
             var data = new byte[] { (byte)(options & 0xFF), (byte)((options >> 8) & 0xFF) };
-            Download(data);
+            DownloadFirmware(data, 2);
 
             // The device may reset after this write, so a failing final status read is only
             // logged.
