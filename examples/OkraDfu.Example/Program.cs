@@ -3,7 +3,8 @@ using OkraDfu.Models;
 using OkraDfu.Services;
 
 // Does the caller's part: connects the device, then programs the .dfu file named on the command
-// line into a device in DFU mode, or, without a file, makes it leave DFU mode.
+// line into a device in DFU mode, or, without a file, makes it leave DFU mode; a device in normal
+// mode is asked for its product type.
 Logger.OnLog += e => Console.WriteLine($"[{e.Level}] [{e.Tag}] {e.Message}");
 Logger.Init();
 Console.WriteLine($"{AppConfig.AppName} {AppConfig.AppVersion}");
@@ -33,6 +34,10 @@ try
             dfu.LeaveDfuMode();
             Console.WriteLine("left DFU mode");
         }
+    }
+    else
+    {
+        Console.WriteLine($"product type: {new CdcService(usb).ReadProductType() ?? "(no answer)"}");
     }
     return 0;
 }
