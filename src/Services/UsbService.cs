@@ -42,50 +42,41 @@ namespace OkraDfu.Services
                 return false;
             }
 
-            var count = libusb_get_device_list(_context, out var list);
-            try
+            return FindDevice(TryOpen);
+        }
+
+        /// <summary>Opens a supported device and claims interface 0 of the bootloader.</summary>
+        private bool TryOpen(IntPtr device, DeviceDescriptor desc)
+        {
+            var mode = ModeOf(desc.idVendor, desc.idProduct);
+            if (mode == UsbMode.Unknown) return false;
+
+            var rc = libusb_open(device, out _handle);
+            if (rc < 0)
             {
-                for (var i = 0; i < (int)count; i++)
+                Logger.Warn(TAG, $"open {desc.idVendor:X4}:{desc.idProduct:X4} failed ({rc})");
+                return false;
+            }
+            if (mode == UsbMode.Dfu)
+            {
+                rc = libusb_claim_interface(_handle, 0);
+                if (rc < 0)
                 {
-                    var device = Marshal.ReadIntPtr(list, i * IntPtr.Size);
-                    if (libusb_get_device_descriptor(device, out var desc) < 0) continue;
-
-                    var mode = ModeOf(desc.idVendor, desc.idProduct);
-                    if (mode == UsbMode.Unknown) continue;
-
-                    var rc = libusb_open(device, out _handle);
-                    if (rc < 0)
-                    {
-                        Logger.Warn(TAG, $"open {desc.idVendor:X4}:{desc.idProduct:X4} failed ({rc})");
-                        continue;
-                    }
-                    if (mode == UsbMode.Dfu)
-                    {
-                        rc = libusb_claim_interface(_handle, 0);
-                        if (rc < 0)
-                        {
-                            Logger.Warn(TAG, $"claim interface 0 failed ({rc})");
-                            libusb_close(_handle);
-                            _handle = IntPtr.Zero;
-                            continue;
-                        }
-                        _interfaceClaimed = true;
-                    }
-
-                    DeviceVid = desc.idVendor;
-                    DevicePid = desc.idProduct;
-                    DeviceVersion = desc.bcdDevice;
-                    CurrentMode = mode;
-                    IsConnected = true;
-                    Logger.Info(TAG, $"connected {DeviceVid:X4}:{DevicePid:X4} bcdDevice=0x{DeviceVersion:X4} ({mode})");
-                    return true;
+                    Logger.Warn(TAG, $"claim interface 0 failed ({rc})");
+                    libusb_close(_handle);
+                    _handle = IntPtr.Zero;
+                    return false;
                 }
+                _interfaceClaimed = true;
             }
-            finally
-            {
-                if (count > 0) libusb_free_device_list(list, 1);
-            }
-            return false;
+
+            DeviceVid = desc.idVendor;
+            DevicePid = desc.idProduct;
+            DeviceVersion = desc.bcdDevice;
+            CurrentMode = mode;
+            IsConnected = true;
+            Logger.Info(TAG, $"connected {DeviceVid:X4}:{DevicePid:X4} bcdDevice=0x{DeviceVersion:X4} ({mode})");
+            return true;
         }
 
         /// <summary>Lists the bus again and says whether the opened VID/PID is still on it.</summary>
@@ -93,22 +84,7 @@ namespace OkraDfu.Services
         {
             if (_context == IntPtr.Zero || CurrentMode == UsbMode.Unknown) return false;
 
-            var count = libusb_get_device_list(_context, out var list);
-            try
-            {
-                for (var i = 0; i < (int)count; i++)
-                {
-                    var device = Marshal.ReadIntPtr(list, i * IntPtr.Size);
-                    if (libusb_get_device_descriptor(device, out var desc) == 0 &&
-                        desc.idVendor == DeviceVid && desc.idProduct == DevicePid)
-                        return true;
-                }
-                return false;
-            }
-            finally
-            {
-                if (count > 0) libusb_free_device_list(list, 1);
-            }
+            return FindDevice((_, desc) => desc.idVendor == DeviceVid && desc.idProduct == DevicePid);
         }
 
         public void ThrowIfDisconnected()
@@ -151,6 +127,29 @@ namespace OkraDfu.Services
             _interfaceClaimed = false;
             IsConnected = false;
             CurrentMode = UsbMode.Unknown;
+        }
+
+        /// <summary>
+        /// Lists the bus and hands each device with its descriptor to match until it says true,
+        /// while the list still holds the device.
+        /// </summary>
+        private bool FindDevice(Func<IntPtr, DeviceDescriptor, bool> match)
+        {
+            var count = libusb_get_device_list(_context, out var list);
+            try
+            {
+                for (var i = 0; i < (int)count; i++)
+                {
+                    var device = Marshal.ReadIntPtr(list, i * IntPtr.Size);
+                    if (libusb_get_device_descriptor(device, out var desc) == 0 && match(device, desc))
+                        return true;
+                }
+                return false;
+            }
+            finally
+            {
+                if (count > 0) libusb_free_device_list(list, 1);
+            }
         }
 
         private static UsbMode ModeOf(int vid, int pid)
