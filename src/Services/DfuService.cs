@@ -255,9 +255,9 @@ namespace OkraDfu.Services
         }
 
         /// <summary>
-        /// Reads dest.Length bytes from the image start address into dest. One block more than the
-        /// number of full blocks is always uploaded. When the length is an exact multiple of the
-        /// block size, that last block is read and then discarded.
+        /// Reads dest.Length bytes from the image start address into dest. The full blocks are
+        /// uploaded, then one more block only for a remainder, so an image that ends at the end of
+        /// flash reads nothing beyond it.
         /// </summary>
         private void ReadImage(byte[] dest, CancellationToken ct = default)
         {
@@ -267,6 +267,7 @@ namespace OkraDfu.Services
             var block = new byte[maxBlockSize];
             var remainingFlashSize = dest.Length;
             var fullReadBlocks = remainingFlashSize / maxBlockSize;
+            var readBlocks = fullReadBlocks + (remainingFlashSize % maxBlockSize > 0 ? 1 : 0);
             var status = new DfuStatus();
 
             // Abort, set the address pointer, then abort again, so the upload starts from idle
@@ -282,9 +283,9 @@ namespace OkraDfu.Services
             _usb.ControlTransfer(DFU_REQUEST_TYPE, DFU_ABORT, 0, 0, null, 0, 500);
             GetStatus(status);
 
-            OnProgress?.Invoke(DfuPhase.Verify, 0, fullReadBlocks + 1);
+            OnProgress?.Invoke(DfuPhase.Verify, 0, readBlocks);
 
-            for (var blockNumber = 0; blockNumber <= fullReadBlocks; blockNumber++)
+            for (var blockNumber = 0; blockNumber < readBlocks; blockNumber++)
             {
                 EnsureConnectedAndNotCanceledThrottled(ct, blockNumber);
                 // Block numbers on the wire are offset by 2, matching WriteBlock.
@@ -301,7 +302,7 @@ namespace OkraDfu.Services
                     remainingFlashSize = 0;
                 }
 
-                OnProgress?.Invoke(DfuPhase.Verify, blockNumber + 1, fullReadBlocks + 1);
+                OnProgress?.Invoke(DfuPhase.Verify, blockNumber + 1, readBlocks);
             }
 
             _usb.ControlTransfer(DFU_REQUEST_TYPE, DFU_ABORT, 0, 0, null, 0, 500);
@@ -403,10 +404,10 @@ namespace OkraDfu.Services
             if (file.Pid != _devicePid || file.Vid != _deviceVid)
                 throw new IOException($"PID/VID mismatch: file=0x{file.Vid:X}/0x{file.Pid:X}, expected=0x{_deviceVid:X}/0x{_devicePid:X}");
             // Rejects images outside internal flash: a start below INTERNAL_FLASH_START, or an end
-            // at or beyond INTERNAL_FLASH_START + 512 KiB.
+            // beyond INTERNAL_FLASH_START + 512 KiB.
             if (file.ElementStartAddress < INTERNAL_FLASH_START)
                 throw new IOException("firmware does not start at internal flash");
-            if (file.ElementStartAddress + file.ElementLength >= INTERNAL_FLASH_START + INTERNAL_FLASH_SIZE)
+            if (file.ElementStartAddress + file.ElementLength > INTERNAL_FLASH_START + INTERNAL_FLASH_SIZE)
                 throw new IOException("firmware too large");
 
             // Side effect on the file: DeviceVersion 0x2100 or 0x2200 gives 2048-byte blocks, and

@@ -64,6 +64,17 @@ public class DfuServiceTests
     }
 
     [Fact]
+    public void ProgramFirmware_AnImageEndingAtTheLastByteOfFlash_IsWrittenAndVerified()
+    {
+        var image = DfuSeBuilder.Pattern(8192);
+        var (usb, dfu) = ConnectDfu(DfuSeBuilder.Build(0x08080000 - image.Length, image));
+
+        using (usb) dfu.ProgramFirmware();
+
+        Assert.Equal(image, StandInDevice.Flash(512 * 1024 - image.Length, image.Length));
+    }
+
+    [Fact]
     public void ProgramFirmware_OnAReadProtectedDevice_RemovesProtectionAndStops()
     {
         var (usb, dfu) = ConnectDfu(DfuSeBuilder.Build(0x08000000, Image));
