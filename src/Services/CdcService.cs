@@ -286,7 +286,7 @@ namespace OkraDfu.Services
         {
             // A negative length means the whole array.
             if (len < 0) len = data.Length;
-            return string.Join(' ', System.Linq.Enumerable.Take(data, len).Select(b => b.ToString("x2")));
+            return string.Join(' ', data.Take(len).Select(b => b.ToString("x2")));
         }
     }
 }

@@ -110,9 +110,9 @@ namespace OkraDfu.Services
                 Log($"verify attempt {attempt}: {(result ? "OK" : "FAILED")}");
                 if (result) { ok = true; break; }
                 if (attempt > 3)
-                    throw new IOException($"verify failed after {3} retries");
+                    throw new IOException("verify failed after 3 retries");
 
-                Log($"re-programming: mass erase + writeImage (retry {attempt}/{3})");
+                Log($"re-programming: mass erase + writeImage (retry {attempt}/3)");
                 MassErase(ct);
                 WriteImage(ct);
                 ResetDfuStateForUpload();
@@ -150,13 +150,12 @@ namespace OkraDfu.Services
             OnProgress?.Invoke(DfuPhase.Erase, 0, erasePages);
 
             var pos = 0;
-            var iter = 0;
             while (pos < file.ElementLength)
             {
-                EnsureConnectedAndNotCanceledThrottled(ct, iter);
+                EnsureConnectedAndNotCanceledThrottled(ct, doneEraseCount);
                 WaitUntilIdle(status, ct);
 
-                EnsureConnectedAndNotCanceledThrottled(ct, iter);
+                EnsureConnectedAndNotCanceledThrottled(ct, doneEraseCount);
                 // Protection is re-checked before every page. If it appears, unprotect is sent and
                 // the erase stops with the same error as ProgramFirmware.
                 if (IsDeviceProtected())
@@ -174,7 +173,6 @@ namespace OkraDfu.Services
 
                 pos += ERASE_PAGE_SIZE;
                 doneEraseCount++;
-                iter++;
                 OnProgress?.Invoke(DfuPhase.Erase, doneEraseCount, erasePages);
             }
 
@@ -192,9 +190,9 @@ namespace OkraDfu.Services
             var address = file.ElementStartAddress;
             var maxBlockSize = file.MaxBlockSize;
             var block = new byte[maxBlockSize];
-            var flashSize = file.ElementLength;
-            var fullBlocks = flashSize / maxBlockSize;
-            var remainingBytes = flashSize - fullBlocks * maxBlockSize;
+            var imageLength = file.ElementLength;
+            var fullBlocks = imageLength / maxBlockSize;
+            var remainingBytes = imageLength - fullBlocks * maxBlockSize;
             var totalBlocks = fullBlocks + (remainingBytes > 0 ? 1 : 0);
 
             OnProgress?.Invoke(DfuPhase.Write, 0, totalBlocks);
@@ -203,9 +201,9 @@ namespace OkraDfu.Services
             while (blockNumber < fullBlocks)
             {
                 EnsureConnectedAndNotCanceledThrottled(ct, blockNumber);
-                // Image data starts at offset 293 in file.Bytes. IsWrittenImageOk uses the same
-                // offset, so both must change together.
-                Array.Copy(file.Bytes, blockNumber * maxBlockSize + 293, block, 0, maxBlockSize);
+                // Image data starts at DfuFile.ELEMENT1_OFFSET in file.Bytes, as IsWrittenImageOk
+                // expects it.
+                Array.Copy(file.Bytes, blockNumber * maxBlockSize + DfuFile.ELEMENT1_OFFSET, block, 0, maxBlockSize);
                 WriteBlock(address, block, blockNumber);
                 blockNumber++;
                 OnProgress?.Invoke(DfuPhase.Write, blockNumber, totalBlocks);
@@ -214,7 +212,7 @@ namespace OkraDfu.Services
             if (remainingBytes > 0)
             {
                 EnsureConnectedAndNotCanceledThrottled(ct, blockNumber);
-                Array.Copy(file.Bytes, fullBlocks * maxBlockSize + 293, block, 0, remainingBytes);
+                Array.Copy(file.Bytes, fullBlocks * maxBlockSize + DfuFile.ELEMENT1_OFFSET, block, 0, remainingBytes);
                 // The block buffer is reused, so bytes past the tail are set to 0xFF rather than
                 // left over from the previous block.
                 for (var i = remainingBytes; i < block.Length; i++)
@@ -234,7 +232,7 @@ namespace OkraDfu.Services
             sw.Stop();
 
             var expected = new byte[file.ElementLength];
-            Array.Copy(file.Bytes, 293, expected, 0, file.ElementLength);
+            Array.Copy(file.Bytes, DfuFile.ELEMENT1_OFFSET, expected, 0, file.ElementLength);
 
             var same = true;
             for (var i = 0; i < file.ElementLength; i++)
@@ -265,9 +263,9 @@ namespace OkraDfu.Services
             var maxBlockSize = file.MaxBlockSize;
             var address = file.ElementStartAddress;
             var block = new byte[maxBlockSize];
-            var remainingFlashSize = dest.Length;
-            var fullReadBlocks = remainingFlashSize / maxBlockSize;
-            var readBlocks = fullReadBlocks + (remainingFlashSize % maxBlockSize > 0 ? 1 : 0);
+            var remainingBytes = dest.Length;
+            var fullReadBlocks = remainingBytes / maxBlockSize;
+            var readBlocks = fullReadBlocks + (remainingBytes % maxBlockSize > 0 ? 1 : 0);
             var status = new DfuStatus();
 
             // Abort, set the address pointer, then abort again, so the upload starts from idle
@@ -291,15 +289,15 @@ namespace OkraDfu.Services
                 // Block numbers on the wire are offset by 2, matching WriteBlock.
                 Upload(block, maxBlockSize, blockNumber + 2);
 
-                if (remainingFlashSize >= maxBlockSize)
+                if (remainingBytes >= maxBlockSize)
                 {
                     Array.Copy(block, 0, dest, blockNumber * maxBlockSize, maxBlockSize);
-                    remainingFlashSize -= maxBlockSize;
+                    remainingBytes -= maxBlockSize;
                 }
-                else if (remainingFlashSize > 0)
+                else if (remainingBytes > 0)
                 {
-                    Array.Copy(block, 0, dest, blockNumber * maxBlockSize, remainingFlashSize);
-                    remainingFlashSize = 0;
+                    Array.Copy(block, 0, dest, blockNumber * maxBlockSize, remainingBytes);
+                    remainingBytes = 0;
                 }
 
                 OnProgress?.Invoke(DfuPhase.Verify, blockNumber + 1, readBlocks);
@@ -541,15 +539,14 @@ namespace OkraDfu.Services
                 ClearStatus();
                 GetStatus(status);
                 if (++attempts >= 50)
-                    throw new IOException($"WaitUntilIdle: device stuck in state 0x{status.State:X2} after {50} attempts");
+                    throw new IOException($"WaitUntilIdle: device stuck in state 0x{status.State:X2} after 50 attempts");
             } while (status.State != STATE_DFU_IDLE);
         }
 
         private void GetStatus(DfuStatus status)
         {
             var data = new byte[6];
-            const byte DFU_STATUS_REQUEST = 0x03;
-            var res = _usb.ControlTransfer((byte)(USB_DIR_IN | DFU_REQUEST_TYPE), DFU_STATUS_REQUEST,
+            var res = _usb.ControlTransfer((byte)(USB_DIR_IN | DFU_REQUEST_TYPE), DFU_GETSTATUS,
                 0, 0, data, 6, 500);
             if (res < 0)
                 throw new IOException("getStatus failed");
