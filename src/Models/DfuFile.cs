@@ -1,8 +1,8 @@
 namespace OkraDfu.Models
 {
-/// <summary>DFU file (format described at http://www.usb.org/developers/docs/DFU_1.1.pdf). Only STM32
-/// with a single "Target" element is supported.</summary>
-public sealed class DfuFile
+    /// <summary>DFU file (format described at http://www.usb.org/developers/docs/DFU_1.1.pdf). Only STM32
+    /// with a single "Target" element is supported.</summary>
+    public sealed class DfuFile
     {
         public string FilePath
         {
